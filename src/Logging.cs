@@ -46,21 +46,21 @@ namespace SeldaTia
 			lock (lockObject)
 			{
 				// Empty settings fall back to LocalApplicationData\Contoso Works\Fusion.
-				if (String.IsNullOrEmpty(Properties.Settings.Default.LogFile))
+				if (String.IsNullOrEmpty(Settings.LogFile))
 				{
-					Properties.Settings.Default.LogFile =
+					Settings.LogFile =
 						Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(
 							Environment.SpecialFolder.LocalApplicationData),
 						"Contoso Works"), "Fusion"), "SeldaTia.log");
 				}
-				if (String.IsNullOrEmpty(Properties.Settings.Default.LogFile2))
+				if (String.IsNullOrEmpty(Settings.LogFile2))
 				{
-					Properties.Settings.Default.LogFile2 =
+					Settings.LogFile2 =
 						Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(
 							Environment.SpecialFolder.LocalApplicationData),
 						"Contoso Works"), "Fusion"), "SeldaTia2.log");
 				}
-				string logFile = Properties.Settings.Default.LogFile;
+				string logFile = Settings.LogFile;
 				if (String.IsNullOrEmpty(logFile) || !File.Exists(logFile))
 				{
 					string folder = Path.Combine(Environment.GetFolderPath(
@@ -87,9 +87,9 @@ namespace SeldaTia
 					FileInfo fi = new FileInfo(logFile);
 					if (fi.Length > logFilePrunedSizeLive)
 					{
-						if (File.Exists(Properties.Settings.Default.LogFile2))
-							File.Delete(Properties.Settings.Default.LogFile2);
-						File.Move(Properties.Settings.Default.LogFile, Properties.Settings.Default.LogFile2);
+						if (File.Exists(Settings.LogFile2))
+							File.Delete(Settings.LogFile2);
+						File.Move(Settings.LogFile, Settings.LogFile2);
 					}
 				}
 				// FileShare.ReadWrite lets other processes read the log while it is held open for
@@ -132,7 +132,7 @@ namespace SeldaTia
 		{
 			// The status is stored before the form is refreshed, so the refresh can show the new
 			// message.
-			Properties.Settings.Default.SyncStatus = message;
+			Settings.SyncStatus = message;
 			frmMain.UpdateValuesStatic();
 			Entry(message);
 		}
@@ -153,7 +153,7 @@ namespace SeldaTia
 					filePrunedSize = logFilePrunedSizeLive;
 				}
 
-				FileInfo fi = new FileInfo(Properties.Settings.Default.LogFile);
+				FileInfo fi = new FileInfo(Settings.LogFile);
 				// Example (live): a 1,200,000-byte file exceeds 1,048,576. Reading starts at
 				// 1,200,000 - 524,288 = 675,712, keeping roughly the newest 512 KiB.
 				if (fi.Length > fileMaxSize)
@@ -165,7 +165,7 @@ namespace SeldaTia
 
 					string tempFile = Path.GetTempFileName();
 					using (stream = new FileStream(
-						Properties.Settings.Default.LogFile, FileMode.Open, FileAccess.Read, FileShare.None))
+						Settings.LogFile, FileMode.Open, FileAccess.Read, FileShare.None))
 					{
 						stream.Position = fi.Length - filePrunedSize;
 						using (StreamReader reader = new StreamReader(stream))
@@ -180,13 +180,13 @@ namespace SeldaTia
 						}
 					}
 					// The original is deleted first because File.Move fails if the target exists.
-					File.Delete(Properties.Settings.Default.LogFile);
-					File.Move(tempFile, Properties.Settings.Default.LogFile);
+					File.Delete(Settings.LogFile);
+					File.Move(tempFile, Settings.LogFile);
 
 					// The append stream is reopened so Entry and CopyEntry keep working after
 					// pruning.
 					stream = new FileStream(
-						Properties.Settings.Default.LogFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+						Settings.LogFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
 					writer = new StreamWriter(stream, Encoding.UTF8);
 				}
 			}

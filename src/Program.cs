@@ -28,7 +28,8 @@ namespace SeldaTia
 
 			string[] args = Environment.GetCommandLineArgs();
 			// When started with INSTALLER, the program launches a fresh copy of itself and exits.
-			if (args.Length == 1 && args[0] == "INSTALLER")
+			// args[0] is the program's own path, so the argument is args[1].
+			if (args.Length == 2 && args[1] == "INSTALLER")
 			{
 				Process.Start(Application.ExecutablePath);
 
@@ -46,7 +47,7 @@ namespace SeldaTia
 					Application.EnableVisualStyles();
 					Application.SetCompatibleTextRenderingDefault(false);
 					
-					Properties.Settings.Default.SyncStatus = "";
+					Settings.SyncStatus = "";
 					frmMain = new frmMain(!Environment.CommandLine.ToLowerInvariant().Contains("/systrayonly"));
 					frmMain.Hide();
 					Application.Run(frmMain);

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO.Compression;
 using Newtonsoft.Json;
-using WebSite.Sage100.SageCommon;
+using static WebSite.Sage100.SageCommon;
 
 namespace SeldaTia
 {

@@ -70,9 +70,12 @@ namespace SeldaTia
                 {
                     Settings.ScheduleMinutes = 60;
                 }
-                // Unlike Start, the first run waits a full interval. The previous timer field is
-                // overwritten without being disposed here, so callers are expected to have called
-                // Stop first.
+                // Unlike Start, the first run waits a full interval. The previous timer is
+                // disposed, so the old schedule stops firing.
+                if (timer != null)
+                {
+                    timer.Dispose();
+                }
                 timer = new Timer(RunNow, null, Settings.ScheduleMinutes * 60 * 1000, Settings.ScheduleMinutes * 60 * 1000);
             }
         }

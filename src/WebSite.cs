@@ -40,6 +40,8 @@ namespace SeldaTia
             const string baseSite1 = "https://www3.fusionservice.example";
             const string baseSite2 = "https://www1.fusionservice.example";
             const string baseSite3 = "https://fusionservice.example";
+            // SELDATIA_SERVER, when set, is the one site to log in at.
+            string server = Environment.GetEnvironmentVariable("SELDATIA_SERVER");
 
             baseURL = null;
 
@@ -47,7 +49,7 @@ namespace SeldaTia
             // that is what moves the attempt on to the next site.
             try
             {
-                TryLogin(baseSite1, timeZoneOffset);
+                TryLogin(server ?? baseSite1, timeZoneOffset);
             }
             catch (Exception exc)
             {
@@ -56,7 +58,7 @@ namespace SeldaTia
                 Logging.Entry(exc.ToString());
             }
 
-            if (baseURL == null)
+            if (baseURL == null && server == null)
             {
                 try
                 {
@@ -70,7 +72,7 @@ namespace SeldaTia
                 }
             }
 
-            if (baseURL == null)
+            if (baseURL == null && server == null)
             {
                 try
                 {
