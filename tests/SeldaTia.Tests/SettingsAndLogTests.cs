@@ -1,0 +1,81 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace SeldaTia.Tests
+{
+    public class SettingsAndLogTests
+    {
+        [Fact]
+        public void SetupMakesAnAccessCodeWhenNoneIsStoredAndResetsTheSyncType()
+        {
+            Settings.AccessCodeEnc = "";
+            Settings.AccessCode = "";
+            Settings.SyncTypeID = (int)SyncType.ASCII;
+
+            Settings.Setup();
+
+            Assert.Matches(new Regex("^[0-9A-F]{4}(-[0-9A-F]{4}){7}$"), Settings.AccessCode);
+            Assert.Equal(0, Settings.SyncTypeID);
+        }
+
+        [Fact]
+        public void SetupReadsTheAccessCodeFromTheEncryptedValue()
+        {
+            const string code = "0123-4567-89AB-CDEF-0123-4567-89AB-CDEF";
+            Settings.AccessCode = "";
+            Settings.AccessCodeEnc = Encryption.Encrypt(code);
+            Settings.SyncTypeID = (int)SyncType.ASCII;
+
+            Settings.Setup();
+
+            Assert.Equal(code, Settings.AccessCode);
+            Assert.Equal(code, Settings.getRegValueAsString("AccessCode"));
+            Assert.Equal((int)SyncType.ASCII, Settings.SyncTypeID);
+            Settings.AccessCodeEnc = "";
+        }
+
+        [Fact]
+        public void StartMovesALogPast512KiBAside()
+        {
+            string folder = TestEnvironment.NewFolder();
+            Settings.LogFile = Path.Combine(folder, "SeldaTia.log");
+            Settings.LogFile2 = Path.Combine(folder, "SeldaTia2.log");
+            File.WriteAllText(Settings.LogFile, new string('x', Settings.LogFileSize + 1));
+
+            Logging.Init();
+            Logging.Entry("after the start");
+
+            Assert.Equal(Settings.LogFileSize + 1, new FileInfo(Settings.LogFile2).Length);
+            Assert.EndsWith("after the start", TestEnvironment.ReadShared(Settings.LogFile).TrimEnd());
+        }
+
+        [Fact]
+        public void PruneLogKeepsTheNewestHalfMebibyteFromALineStart()
+        {
+            string folder = TestEnvironment.NewFolder();
+            Settings.LogFile = Path.Combine(folder, "SeldaTia.log");
+            Settings.LogFile2 = Path.Combine(folder, "SeldaTia2.log");
+            Logging.Init();
+            Logging.Entry("before the entries");
+            using (var writer = new StreamWriter(new FileStream(Settings.LogFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)))
+            {
+                for (int i = 0; i < 30000; i++)
+                {
+                    writer.WriteLine("entry {0:D6} {1}", i, new string('.', 30));
+                }
+            }
+
+            Logging.PruneLog();
+            Assert.InRange(new FileInfo(Settings.LogFile).Length, 500000, Settings.LogFileSize);
+            Logging.Entry("after pruning");
+
+            string[] lines = TestEnvironment.ReadShared(Settings.LogFile).Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
+            Assert.Matches("^entry [0-9]{6} \\.{30}$", lines[0]);
+            Assert.Equal("entry 029999 " + new string('.', 30), lines[lines.Length - 3]);
+            Assert.EndsWith("after pruning", lines[lines.Length - 2]);
+        }
+    }
+}
