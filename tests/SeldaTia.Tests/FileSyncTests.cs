@@ -1,0 +1,159 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace SeldaTia.Tests
+{
+    /// <summary>
+    /// File syncs, PDF export, the service's log and the account, against the web-service
+    /// stand-in, run as the program runs them.
+    /// </summary>
+    public class FileSyncTests : IDisposable
+    {
+        private readonly string data = TestEnvironment.NewFolder();
+        private readonly string local = TestEnvironment.NewFolder();
+        private readonly FusionServer.FusionServer server;
+
+        public FileSyncTests()
+        {
+            server = TestEnvironment.StartServer(data, SyncType.ASCII);
+            Settings.ImportFolder = Path.Combine(local, "Import");
+            Settings.ImportBakFolder = Path.Combine(local, "Import", "Bak");
+            Settings.ExportFolder = Path.Combine(local, "Export");
+            Settings.ExportBakFolder = Path.Combine(local, "Export", "Bak");
+            Settings.PdfFolder = Path.Combine(local, "Pdf");
+            Directory.CreateDirectory(Settings.ImportBakFolder);
+            Directory.CreateDirectory(Settings.ExportBakFolder);
+            Directory.CreateDirectory(Settings.PdfFolder);
+            Directory.CreateDirectory(Path.Combine(data, "outbox"));
+        }
+
+        public void Dispose()
+        {
+            server.Dispose();
+        }
+
+        private string dataFile(params string[] parts)
+        {
+            return Path.Combine(data, Path.Combine(parts));
+        }
+
+        private string localFile(params string[] parts)
+        {
+            return Path.Combine(local, Path.Combine(parts));
+        }
+
+        [Fact]
+        public void FilesGoUpToTheServiceIntoBackupsAndComeDownIntoExport()
+        {
+            File.WriteAllText(localFile("Import", "invoices.csv"), "1,2");
+            File.WriteAllText(localFile("Import", "notes.txt"), "note");
+            File.WriteAllText(dataFile("outbox", "orders.csv"), "3,4");
+
+            Service.RunNow();
+
+            Assert.Equal("1,2", File.ReadAllText(dataFile("received", "invoices.csv")));
+            Assert.Equal("note", File.ReadAllText(dataFile("received", "notes.txt")));
+            Assert.Empty(Directory.GetFiles(Settings.ImportFolder));
+            // Each backup shifts the numbered backups already there up by one.
+            string[] backups = Directory.GetFiles(Settings.ImportBakFolder).Select(Path.GetFileName).OrderBy(name => name).ToArray();
+            Assert.Matches("^invoices\\.00[12]\\.csv$", backups[0]);
+            Assert.Matches("^notes\\.00[12]\\.txt$", backups[1]);
+            Assert.Single(backups, name => name.Contains(".001."));
+            Assert.Equal("3,4", File.ReadAllText(localFile("Export", "orders.csv")));
+            Assert.True(File.Exists(dataFile("outbox", "sent", "orders.csv")));
+            Assert.EndsWith("Export successful.", Settings.SyncStatus);
+        }
+
+        [Fact]
+        public void AMissingImportFolderIsReportedInTheStatus()
+        {
+            Settings.ImportFolder = localFile("missing");
+
+            Service.RunNow();
+
+            Assert.StartsWith("Unable to access Import directory.", Settings.SyncStatus);
+        }
+
+        [Fact]
+        public void OutlookCalendarMovesFilesOnlyWithTheCompleteFlags()
+        {
+            Settings.SyncTypeID = (int)SyncType.OutlookCalendar;
+            File.WriteAllText(localFile("Import", "calendar.ics"), "event");
+            File.WriteAllText(localFile("Export", "EXPORT"), "");
+            File.WriteAllText(dataFile("outbox", "appointments.csv"), "5");
+
+            Service.RunNow();
+
+            Assert.Equal("COMPLETE flag doesn't exist.  Cannot export now.", Settings.SyncStatus);
+            Assert.True(File.Exists(localFile("Import", "calendar.ics")));
+            Assert.False(Directory.Exists(dataFile("received")));
+            Assert.False(File.Exists(localFile("Export", "appointments.csv")));
+
+            File.WriteAllText(localFile("Import", "COMPLETE"), "");
+            File.WriteAllText(localFile("Export", "COMPLETE"), "");
+            Service.RunNow();
+
+            Assert.True(File.Exists(dataFile("received", "calendar.ics")));
+            Assert.True(File.Exists(localFile("Export", "appointments.csv")));
+            Assert.True(File.Exists(localFile("Export", "COMPLETE")));
+        }
+
+        [Fact]
+        public void PdfsLandInThePdfFolderWithTheServicesFileTimes()
+        {
+            Settings.SyncTypeID = 0;
+            Settings.AutomaticFusionPdfExport = true;
+            var time = new DateTime(2024, 5, 6, 10, 20, 30);
+            Directory.CreateDirectory(dataFile("pdf"));
+            File.WriteAllText(dataFile("pdf", "invoice-17.pdf"), "%PDF-1.4");
+            File.SetLastWriteTime(dataFile("pdf", "invoice-17.pdf"), time);
+
+            Service.RunNow();
+
+            Assert.Equal("%PDF-1.4", File.ReadAllText(localFile("Pdf", "invoice-17.pdf")));
+            Assert.Equal(time, File.GetLastWriteTime(localFile("Pdf", "invoice-17.pdf")));
+            Settings.AutomaticFusionPdfExport = false;
+        }
+
+        [Fact]
+        public void TheServicesLogEntriesAreCopiedIntoTheLocalLog()
+        {
+            File.WriteAllText(localFile("Import", "copied.csv"), "1");
+
+            Service.RunNow();
+
+            Assert.Contains(" Received file copied.csv", TestEnvironment.ReadShared(Settings.LogFile));
+        }
+
+        [Fact]
+        public void TheLocalLogIsUploadedAtLogin()
+        {
+            Logging.Entry("an entry before the login");
+
+            Service.RunNow();
+
+            TestEnvironment.WaitFor(() => File.Exists(dataFile("clientlog.txt"))
+                && File.ReadAllText(dataFile("clientlog.txt")).Contains("an entry before the login"));
+        }
+
+        [Fact]
+        public void TheAccountIsReadFromTheServiceWhenTheWindowStarts()
+        {
+            Settings.CompanyName = "";
+            Settings.SyncType = "";
+            Settings.SyncTypeID = 0;
+            using (var window = new MainWindow(true))
+            {
+                var license = TestEnvironment.Find<Label>(window.Form, "lblLicense");
+                TestEnvironment.WaitFor(() => license.Text.Contains("no licence is granted"));
+                Assert.Equal("Example Trading Ltd", Settings.CompanyName);
+                Assert.Equal("ASCII", Settings.SyncType);
+                Assert.Equal((int)SyncType.ASCII, Settings.SyncTypeID);
+                Assert.Contains("Version 9.0.0.0 is available.", TestEnvironment.Find<Label>(window.Form, "lblVersion").Text);
+            }
+        }
+    }
+}
