@@ -13,24 +13,8 @@ namespace SeldaTia.Tests
     /// QuickBooks, Business Central and Sage 100 syncs against the web-service stand-in, run as
     /// the program runs them.
     /// </summary>
-    public class DesktopSyncTests : IDisposable
+    public class DesktopSyncTests : WebServiceTests
     {
-        private readonly string data = TestEnvironment.NewFolder();
-        private readonly string local = TestEnvironment.NewFolder();
-        private FusionServer.FusionServer server;
-
-        public void Dispose()
-        {
-            server.Dispose();
-        }
-
-        private string dataFile(params string[] parts)
-        {
-            string path = Path.Combine(data, Path.Combine(parts));
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            return path;
-        }
-
         /// <summary>
         /// The QuickBooks sync runs on the thread that owns the main window, as with Program's.
         /// </summary>
@@ -49,7 +33,7 @@ namespace SeldaTia.Tests
         [Fact]
         public void QuickBooksAnswersTheServicesRequests()
         {
-            server = TestEnvironment.StartServer(data, SyncType.QuickBooks3x);
+            startServer(SyncType.QuickBooks3x);
             string company = Path.Combine(local, "company.qbw");
             File.WriteAllText(company, "");
             Environment.SetEnvironmentVariable("QB_COMPANY_FILE", company);
@@ -67,7 +51,7 @@ namespace SeldaTia.Tests
         [Fact]
         public void AnotherOpenCompanyFileFailsWhenLockedAndIsTakenWhenTheUserSaysYes()
         {
-            server = TestEnvironment.StartServer(data, SyncType.QuickBooks3x);
+            startServer(SyncType.QuickBooks3x);
             string stored = Path.Combine(local, "missing.qbw"), open = Path.Combine(local, "open.qbw");
             File.WriteAllText(open, "");
             Environment.SetEnvironmentVariable("QB_COMPANY_FILE", open);
@@ -101,17 +85,12 @@ namespace SeldaTia.Tests
         [Fact]
         public void BusinessCentralSavesTransactionsAndSendsTablesAndChangedRecords()
         {
-            server = TestEnvironment.StartServer(data, SyncType.BusinessCentral);
+            startServer(SyncType.BusinessCentral);
             Environment.SetEnvironmentVariable("TRMNO", "01");
             string bc = Path.Combine(local, "BC");
             Directory.CreateDirectory(bc);
             Settings.BCFolder = bc;
-            Settings.ImportFolder = Path.Combine(local, "Import");
-            Settings.ImportBakFolder = Path.Combine(local, "Import", "Bak");
-            Settings.ExportFolder = Path.Combine(local, "Export");
-            Settings.ExportBakFolder = Path.Combine(local, "Export", "Bak");
-            Directory.CreateDirectory(Settings.ImportBakFolder);
-            Directory.CreateDirectory(Settings.ExportBakFolder);
+            useLocalFolders();
             string[] gmbil = { "MB C 3", "BIL_ORD C 1", "BILLNO C 6", "BILDATE D 8", "PAID L 1" };
             Dbf.Write(Path.Combine(bc, "GMBIL.DBF"), gmbil,
                 new[] { "001", "B", "000123", "20240506", "T" },
@@ -153,7 +132,7 @@ namespace SeldaTia.Tests
         [Fact]
         public void Sage100NeedsAValidHomeFolder()
         {
-            server = TestEnvironment.StartServer(data, SyncType.Sage100);
+            startServer(SyncType.Sage100);
             Settings.SageFolder = "";
             Service.RunNow();
             Assert.Equal("Now click on [File / Settings] and specify the path to the Sage 100 Home directory.", Settings.SyncStatus);

@@ -10,34 +10,14 @@ namespace SeldaTia.Tests
     /// File syncs, PDF export, the service's log and the account, against the web-service
     /// stand-in, run as the program runs them.
     /// </summary>
-    public class FileSyncTests : IDisposable
+    public class FileSyncTests : WebServiceTests
     {
-        private readonly string data = TestEnvironment.NewFolder();
-        private readonly string local = TestEnvironment.NewFolder();
-        private readonly FusionServer.FusionServer server;
-
         public FileSyncTests()
         {
-            server = TestEnvironment.StartServer(data, SyncType.ASCII);
-            Settings.ImportFolder = Path.Combine(local, "Import");
-            Settings.ImportBakFolder = Path.Combine(local, "Import", "Bak");
-            Settings.ExportFolder = Path.Combine(local, "Export");
-            Settings.ExportBakFolder = Path.Combine(local, "Export", "Bak");
+            startServer(SyncType.ASCII);
+            useLocalFolders();
             Settings.PdfFolder = Path.Combine(local, "Pdf");
-            Directory.CreateDirectory(Settings.ImportBakFolder);
-            Directory.CreateDirectory(Settings.ExportBakFolder);
             Directory.CreateDirectory(Settings.PdfFolder);
-            Directory.CreateDirectory(Path.Combine(data, "outbox"));
-        }
-
-        public void Dispose()
-        {
-            server.Dispose();
-        }
-
-        private string dataFile(params string[] parts)
-        {
-            return Path.Combine(data, Path.Combine(parts));
         }
 
         private string localFile(params string[] parts)
@@ -107,7 +87,6 @@ namespace SeldaTia.Tests
             Settings.SyncTypeID = 0;
             Settings.AutomaticFusionPdfExport = true;
             var time = new DateTime(2024, 5, 6, 10, 20, 30);
-            Directory.CreateDirectory(dataFile("pdf"));
             File.WriteAllText(dataFile("pdf", "invoice-17.pdf"), "%PDF-1.4");
             File.SetLastWriteTime(dataFile("pdf", "invoice-17.pdf"), time);
 

@@ -18,7 +18,7 @@ namespace SeldaTia.Tests
     {
         public static string NewFolder()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "seldatia-" + Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SeldaTia.Tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return folder;
         }
@@ -110,6 +110,46 @@ namespace SeldaTia.Tests
             Form.Close();
             Service.Stop();
             Program.frmMain = null;
+        }
+    }
+
+    /// <summary>
+    /// Tests against the web-service stand-in, with its data folder and a local folder of their own.
+    /// </summary>
+    public abstract class WebServiceTests : IDisposable
+    {
+        protected readonly string data = TestEnvironment.NewFolder();
+        protected readonly string local = TestEnvironment.NewFolder();
+        protected FusionServer.FusionServer server;
+
+        public void Dispose()
+        {
+            server.Dispose();
+        }
+
+        protected void startServer(SyncType syncType)
+        {
+            server = TestEnvironment.StartServer(data, syncType);
+        }
+
+        /// <summary>
+        /// The Import and Export folders and their backups, under the local folder.
+        /// </summary>
+        protected void useLocalFolders()
+        {
+            Settings.ImportFolder = Path.Combine(local, "Import");
+            Settings.ImportBakFolder = Path.Combine(local, "Import", "Bak");
+            Settings.ExportFolder = Path.Combine(local, "Export");
+            Settings.ExportBakFolder = Path.Combine(local, "Export", "Bak");
+            Directory.CreateDirectory(Settings.ImportBakFolder);
+            Directory.CreateDirectory(Settings.ExportBakFolder);
+        }
+
+        protected string dataFile(params string[] parts)
+        {
+            string path = Path.Combine(data, Path.Combine(parts));
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            return path;
         }
     }
 }
