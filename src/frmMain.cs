@@ -30,8 +30,8 @@ namespace SeldaTia
 
         /// <summary>
         /// A window kept in the tray never gets its Load event, so the program is set going on
-        /// the first change of visibility, which Program's Hide makes. The window shows only
-        /// when it was asked for.
+        /// the first change of visibility (Program's Hide, or Application.Run showing it). The
+        /// window shows only when it was asked for.
         /// </summary>
         protected override void SetVisibleCore(bool value)
         {
