@@ -98,6 +98,9 @@ namespace SeldaTia.Tests
 
         public MainWindow(bool showWindow)
         {
+            // Service.Start, which follows the account refresh, corrects this: so the service is
+            // known to have started before it is stopped.
+            Settings.ScheduleMinutes = 0;
             Form = new frmMain(showWindow);
             Program.frmMain = Form;
             Form.Hide();
@@ -108,6 +111,7 @@ namespace SeldaTia.Tests
         {
             Form.allowExit = true;
             Form.Close();
+            TestEnvironment.WaitFor(() => Settings.ScheduleMinutes == Settings.ScheduleMinutesDefault);
             Service.Stop();
             Program.frmMain = null;
         }
