@@ -439,7 +439,7 @@ namespace SeldaTia
                 }
 
                 // The site field is assigned here so that Stop can abort it mid-sync. It is set
-                // back to null after the using block ends.
+                // back to null after the using block ends, and in the catch below when it fails.
                 using (site = new WebSite(Settings.AccessCode))
                 {
                     site.BeginUploadAsync();
@@ -544,6 +544,7 @@ namespace SeldaTia
             }
             catch (Exception e)
             {
+                site = null;
                 Logging.Entry(e.ToString());
                 // A failure is still recorded as a sync attempt, with the exception message stored
                 // as the status.

@@ -140,6 +140,10 @@ namespace SeldaTia
             }
         }
 
+        // Mono's registry is not safe for two threads using the key at once: the sync writes
+        // while the main window reads.
+        private static readonly object keyLock = new object();
+
         private static RegistryKey getRegistryKey()
         {
             return Registry.CurrentUser.CreateSubKey(@"Software\DorleVia\Fusion");
@@ -147,6 +151,7 @@ namespace SeldaTia
 
         private static void setRegValue(string name, string value)
         {            
+            lock (keyLock)
             using (RegistryKey rKey = getRegistryKey())
             {
                 if (value == null)
@@ -163,6 +168,7 @@ namespace SeldaTia
         }
         private static void setRegValue(string name, int value)
         {
+            lock (keyLock)
             using (RegistryKey rKey = getRegistryKey())
             {
                 rKey.SetValue(name, value, RegistryValueKind.DWord);
@@ -171,6 +177,7 @@ namespace SeldaTia
 
         public static string getRegValueAsString(string name)
         {
+            lock (keyLock)
             using (RegistryKey rKey = getRegistryKey())
             {
                 return (string)rKey.GetValue(name);
@@ -178,6 +185,7 @@ namespace SeldaTia
         }
         private static int getRegValueAsInt(string name, int defaultValue)
         {
+            lock (keyLock)
             using (RegistryKey rKey = getRegistryKey())
             {
                 object o = rKey.GetValue(name);

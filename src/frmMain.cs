@@ -129,8 +129,8 @@ namespace SeldaTia
         }
 
         /// <summary>
-        /// (-1, -1) hides the bar, (-2, -2) shows it running with no known end, anything else
-        /// shows value of max.
+        /// (-1, -1) hides the bar at the end of a sync and shows the values it stored, (-2, -2)
+        /// shows it running with no known end, anything else shows value of max.
         /// </summary>
         public static void updateProgressBar(int value, int max)
         {
@@ -140,6 +140,10 @@ namespace SeldaTia
         private void setProgress(int value, int max)
         {
             progressBar.Visible = value != -1;
+            if (value == -1)
+            {
+                UpdateValues();
+            }
             progressBar.Style = value == -2 ? ProgressBarStyle.Marquee : ProgressBarStyle.Blocks;
             if (value >= 0)
             {

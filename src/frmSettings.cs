@@ -46,6 +46,9 @@ namespace SeldaTia
                     tabs.Visible = false;
                     break;
             }
+            // Mono does not show the page that moves into the selected place when the selected
+            // one is removed.
+            tabs.SelectedTab.Show();
 
             // The pdf controls are hidden in the designer and shown only when automatic pdf export
             // is on.

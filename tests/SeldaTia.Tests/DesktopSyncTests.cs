@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -16,17 +17,22 @@ namespace SeldaTia.Tests
     public class DesktopSyncTests : WebServiceTests
     {
         /// <summary>
-        /// The QuickBooks sync runs on the thread that owns the main window, as with Program's.
+        /// The QuickBooks sync runs on a pool thread, as the program's timer runs it, while this
+        /// thread, which owns the main window, handles the window's calls. Gives the status that
+        /// the window shows once it has handled them.
         /// </summary>
-        private void runWithMainWindow()
+        private string runWithMainWindow()
         {
             using (var form = new frmMain(false))
             {
                 Assert.NotEqual(IntPtr.Zero, form.Handle);
                 Program.frmMain = form;
-                Service.RunNow();
+                var sync = Task.Run(() => Service.RunNow());
+                TestEnvironment.WaitFor(() => sync.IsCompleted);
+                Application.DoEvents();
                 Program.frmMain = null;
                 form.allowExit = true;
+                return TestEnvironment.Find<Label>(form, "lblStatus").Text;
             }
         }
 
@@ -41,8 +47,7 @@ namespace SeldaTia.Tests
             File.WriteAllText(dataFile("requests", "001.xml"), "<?xml version=\"1.0\"?><?qbxml version=\"13.0\"?><QBXML><QBXMLMsgsRq onError=\"stopOnError\"><CustomerQueryRq requestID=\"7\"/></QBXMLMsgsRq></QBXML>");
             File.WriteAllText(dataFile("requests", "002.xml"), "<?xml version=\"1.0\"?><?qbxml version=\"13.0\"?><QBXML><QBXMLMsgsRq onError=\"stopOnError\"><InvoiceQueryRq requestID=\"8\"/></QBXMLMsgsRq></QBXML>");
 
-            runWithMainWindow();
-
+            Assert.Equal("Success", runWithMainWindow());
             Assert.Contains("<CustomerQueryRs requestID=\"7\" statusCode=\"0\" statusSeverity=\"Info\" statusMessage=\"Status OK\" />", File.ReadAllText(dataFile("replies", "001.xml")));
             Assert.Contains("<InvoiceQueryRs requestID=\"8\" statusCode=\"0\"", File.ReadAllText(dataFile("replies", "002.xml")));
             Assert.Equal("Success", Settings.SyncStatus);
@@ -58,10 +63,14 @@ namespace SeldaTia.Tests
             Settings.QBCompanyFile = stored;
             Settings.LockCompanyFile = true;
             Settings.NotifyOnError = true;
+            Settings.AutomaticFusionPdfExport = true;
+            Settings.PdfFolder = local;
+            File.WriteAllText(dataFile("pdf", "invoice-17.pdf"), "%PDF-1.4");
 
             runWithMainWindow();
 
             Assert.Contains(stored, Settings.SyncStatus);
+            Assert.True(File.Exists(Path.Combine(local, "invoice-17.pdf")));
             Assert.Equal(stored, Settings.QBCompanyFile);
             Assert.Contains("\tError: " + Settings.SyncStatus, File.ReadAllText(dataFile("log.txt")));
 

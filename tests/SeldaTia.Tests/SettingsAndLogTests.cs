@@ -1,7 +1,9 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 namespace SeldaTia.Tests
@@ -35,6 +37,41 @@ namespace SeldaTia.Tests
             Assert.Equal(code, Settings.getRegValueAsString("AccessCode"));
             Assert.Equal((int)SyncType.ASCII, Settings.SyncTypeID);
             Settings.AccessCodeEnc = "";
+        }
+
+        [Fact]
+        public void WritesFromTheSyncDoNotDisturbReadsFromTheWindow()
+        {
+            var stored = new DateTime(2024, 5, 6, 10, 20, 30);
+            Settings.LastSync = stored;
+            Exception thrown = null;
+            var sync = new Thread(() =>
+            {
+                try
+                {
+                    for (int i = 0; i < 500; i++)
+                    {
+                        Settings.SyncStatus = "Step " + i;
+                        Settings.CompanyName = "Company " + i;
+                    }
+                }
+                catch (Exception e)
+                {
+                    thrown = e;
+                }
+            });
+            int wrongReads = 0;
+            sync.Start();
+            while (sync.IsAlive)
+            {
+                if (Settings.LastSync != stored)
+                {
+                    wrongReads++;
+                }
+            }
+
+            Assert.Null(thrown);
+            Assert.Equal(0, wrongReads);
         }
 
         [Fact]

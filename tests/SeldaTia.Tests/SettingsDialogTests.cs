@@ -37,6 +37,8 @@ namespace SeldaTia.Tests
                     Directory.CreateDirectory(Path.Combine(folder, name));
                     TestEnvironment.Find<TextBox>(dialog, "txt" + name).Text = Path.Combine(folder, name);
                 }
+                Assert.True(TestEnvironment.Find<TextBox>(dialog, "txtImport").Visible);
+                Assert.True(TestEnvironment.Find<TextBox>(dialog, "txtExport").Visible);
                 TestEnvironment.Find<CheckBox>(dialog, "chkNotifyOnEverySync").Checked = true;
                 TestEnvironment.Find<CheckBox>(dialog, "chkProxy").Checked = true;
                 TestEnvironment.Find<TextBox>(dialog, "txtProxyServer").Text = "proxy.invalid";
