@@ -98,7 +98,8 @@ namespace SeldaTia
             notifyIcon.Text = Settings.CompanyName ?? Text;
             lblSyncType.Text = Settings.SyncType;
             txtAccessCode.Text = Settings.AccessCode;
-            lblLastSync.Text = Settings.LastSync == DateTime.MinValue ? "Never" : Settings.LastSync.ToString();
+            DateTime lastSync = Settings.LastSync;
+            lblLastSync.Text = lastSync == DateTime.MinValue ? "Never" : lastSync.ToString();
             lblStatus.Text = Settings.SyncStatus;
             lblLicense.Text = license;
             lblVersion.Text = string.Format("Version {0} ({1:d})  {2}", Program.GetVersion(), Utils.CurrentVersionCompileDate, newVersion);
