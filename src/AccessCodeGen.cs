@@ -10,6 +10,7 @@ namespace SeldaTia
             RNGCryptoServiceProvider crypto = new RNGCryptoServiceProvider();
             byte[] bits = new byte[128 / 8]; // 128 bits are converted 16 bytes
             crypto.GetBytes(bits);
+            crypto.Dispose();
             return BitConverter.ToString(bits).Replace("-", String.Empty).
                 Insert(4, "-").
                 Insert(9, "-").

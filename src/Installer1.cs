@@ -17,7 +17,6 @@ namespace SeldaTia
 
 		public Installer1()
 		{
-			MessageBox.Show("Installer1");
 			InitializeComponent();
 		}
 
@@ -26,7 +25,6 @@ namespace SeldaTia
 		/// </summary>
 		protected override void OnBeforeUninstall(IDictionary savedState)
 		{
-			MessageBox.Show("Exitting!");
 			// The broadcast reaches every top-level window; each running copy's MessageFilter
 			// treats WM_EXIT as a request to close.
 			NativeMethods.PostMessage((IntPtr)NativeMethods.HWND_BROADCAST, NativeMethods.WM_EXIT, IntPtr.Zero, IntPtr.Zero);

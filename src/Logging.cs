@@ -163,31 +163,36 @@ namespace SeldaTia
 					writer.Close();
 					stream.Close();
 
-					string tempFile = Path.GetTempFileName();
-					using (stream = new FileStream(
-						Settings.LogFile, FileMode.Open, FileAccess.Read, FileShare.None))
+					try
 					{
-						stream.Position = fi.Length - filePrunedSize;
-						using (StreamReader reader = new StreamReader(stream))
+						string tempFile = Path.GetTempFileName();
+						using (stream = new FileStream(
+							Settings.LogFile, FileMode.Open, FileAccess.Read, FileShare.None))
 						{
-							// Throw away the rest of the current line so we don't have
-							// a partial entry in the file.
-							reader.ReadLine();
-							using (StreamWriter writer = new StreamWriter(tempFile))
+							stream.Position = fi.Length - filePrunedSize;
+							using (StreamReader reader = new StreamReader(stream))
 							{
-								writer.Write(reader.ReadToEnd());
+								// Throw away the rest of the current line so we don't have
+								// a partial entry in the file.
+								reader.ReadLine();
+								using (StreamWriter writer = new StreamWriter(tempFile))
+								{
+									writer.Write(reader.ReadToEnd());
+								}
 							}
 						}
+						// The original is deleted first because File.Move fails if the target exists.
+						File.Delete(Settings.LogFile);
+						File.Move(tempFile, Settings.LogFile);
 					}
-					// The original is deleted first because File.Move fails if the target exists.
-					File.Delete(Settings.LogFile);
-					File.Move(tempFile, Settings.LogFile);
-
-					// The append stream is reopened so Entry and CopyEntry keep working after
-					// pruning.
-					stream = new FileStream(
-						Settings.LogFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
-					writer = new StreamWriter(stream, Encoding.UTF8);
+					finally
+					{
+						// The append stream is reopened, also when pruning fails, so Entry and
+						// CopyEntry keep working.
+						stream = new FileStream(
+							Settings.LogFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+						writer = new StreamWriter(stream, Encoding.UTF8);
+					}
 				}
 			}
 		}

@@ -26,9 +26,8 @@ namespace SeldaTia
 
         public static void Setup()
         {
-            // This call creates the registry key when it is missing. The returned key is not
-            // disposed here.
-            getRegistryKey();
+            // This call creates the registry key when it is missing.
+            getRegistryKey().Dispose();
             CheckForDefaults();
         }
 
@@ -50,8 +49,9 @@ namespace SeldaTia
             if (!Directory.Exists(BaseFolder))
             {
                 MessageBox.Show("Base Folder doesn't exist!\r\n\r\n" + BaseFolder);
-                // Application.Exit only posts the shutdown, so the lines below still run.
+                // Application.Exit only posts the shutdown, so nothing more is set up here.
                 Application.Exit();
+                return;
             }
             BaseFolder = Path.Combine(BaseFolder, "Fusion");
             if (!Directory.Exists(BaseFolder))
@@ -125,9 +125,12 @@ namespace SeldaTia
                 AccessCode = AccessCodeGen.GenerateAccessCode();
                 SyncTypeID = 0;
             }
-            // Writes the code back through the setter, so a value read from AccessCodeEnc is also
-            // stored in the AccessCode value.
-            AccessCode = AccessCode;
+            // Writes the code back through the setter only when it was not read from AccessCodeEnc,
+            // so a decrypted code is never stored in plain text.
+            if (String.IsNullOrEmpty(AccessCodeEnc))
+            {
+                AccessCode = AccessCode;
+            }
 
             if (String.IsNullOrEmpty(LocalDatabase) || !File.Exists(LocalDatabase))
             {

@@ -155,13 +155,14 @@ namespace SeldaTia
                     }
                 }
             }
-            if(string.IsNullOrEmpty(txtPdf.Text.Trim()))
+            // The pdf folder is checked only when automatic pdf export shows its controls.
+            if(Settings.AutomaticFusionPdfExport && string.IsNullOrEmpty(txtPdf.Text.Trim()))
             {
                 MessageBox.Show("The pdf folder cannot be empty!", this.Text);
                 return false;
             }
 
-            if(!Directory.Exists(txtPdf.Text))
+            if(Settings.AutomaticFusionPdfExport && !Directory.Exists(txtPdf.Text))
             {
                 DialogResult dr = MessageBox.Show("The pdf folder \"" + txtPdf.Text + "\" doesn't exist.\n\nDo you want to create it?", "Folder doesn't exist!", MessageBoxButtons.YesNoCancel);
                 if(dr == DialogResult.Yes)
@@ -198,12 +199,13 @@ namespace SeldaTia
             Settings.NotifyOnSync       = chkNotifyOnEverySync.Checked;
             Settings.ImportFolder       = txtImport.Text;
             // The backup folder sits inside the import folder. For example, "C:\Sync\In" gives
-            // "C:\Sync\In\Bak". It is created if missing, whatever the sync type.
-            Settings.ImportBakFolder    = Path.Combine(Settings.ImportFolder, "Bak");
-            if(!Directory.Exists(Settings.ImportBakFolder)) { Directory.CreateDirectory(Settings.ImportBakFolder); }
+            // "C:\Sync\In\Bak". It is created if missing, whatever the sync type; an empty folder
+            // gives an empty backup folder.
+            Settings.ImportBakFolder    = Settings.ImportFolder == "" ? "" : Path.Combine(Settings.ImportFolder, "Bak");
+            if(Settings.ImportBakFolder != "" && !Directory.Exists(Settings.ImportBakFolder)) { Directory.CreateDirectory(Settings.ImportBakFolder); }
             Settings.ExportFolder       = txtExport.Text;
-            Settings.ExportBakFolder    = Path.Combine(Settings.ExportFolder, "Bak");
-            if(!Directory.Exists(Settings.ExportBakFolder)) { Directory.CreateDirectory(Settings.ExportBakFolder); }
+            Settings.ExportBakFolder    = Settings.ExportFolder == "" ? "" : Path.Combine(Settings.ExportFolder, "Bak");
+            if(Settings.ExportBakFolder != "" && !Directory.Exists(Settings.ExportBakFolder)) { Directory.CreateDirectory(Settings.ExportBakFolder); }
             Settings.PdfFolder          = txtPdf.Text;
             Settings.BCFolder           = txtBC.Text;
             Settings.SageFolder         = txtSageFolder.Text;
@@ -232,6 +234,7 @@ namespace SeldaTia
             {
                 txtImport.Text = fbd.SelectedPath;
             }
+            fbd.Dispose();
         }
 
         private void btnExport_Click(object sender, EventArgs e)
@@ -242,6 +245,7 @@ namespace SeldaTia
             {
                 txtExport.Text = fbd.SelectedPath;
             }
+            fbd.Dispose();
         }
 
         private void btnPdf_Click(object sender, EventArgs e)
@@ -252,6 +256,7 @@ namespace SeldaTia
             {
                 txtPdf.Text = fbd.SelectedPath;
             }
+            fbd.Dispose();
         }
 
         private void btnBC_Click(object sender, EventArgs e)
@@ -271,6 +276,7 @@ namespace SeldaTia
                     MessageBox.Show("That Business Central folder is invalid!");
                 }
             }
+            fbd.Dispose();
         }
 
         private void btnSage_Click(object sender, EventArgs e)
@@ -290,6 +296,7 @@ namespace SeldaTia
                     MessageBox.Show("That Sage 100 Home folder is invalid!");
                 }
             }
+            fbd.Dispose();
         }
 
         private void chkProxy_CheckedChanged(object sender, EventArgs e)

@@ -32,5 +32,28 @@ namespace SeldaTia.Tests
             }
             TestEnvironment.WaitFor(() => versionLines() == before + 1);
         }
+
+        [Fact]
+        public void UninstallRunsWithNobodyToAnswer()
+        {
+            string installUtil = Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "installutil.exe");
+            var uninstall = new ProcessStartInfo("mono", "\"" + installUtil + "\" /u SeldaTia.exe")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                WorkingDirectory = Path.GetDirectoryName(typeof(Program).Assembly.Location),
+            };
+
+            using (var installer = Process.Start(uninstall))
+            {
+                bool exited = installer.WaitForExit(30000);
+                if (!exited)
+                {
+                    installer.Kill();
+                }
+                Assert.True(exited);
+                Assert.DoesNotContain("Can not create installer", installer.StandardOutput.ReadToEnd());
+            }
+        }
     }
 }

@@ -34,7 +34,8 @@ namespace SeldaTia.Tests
             Settings.Setup();
 
             Assert.Equal(code, Settings.AccessCode);
-            Assert.Equal(code, Settings.getRegValueAsString("AccessCode"));
+            // The decrypted code is not written back in plain text.
+            Assert.Equal("", Settings.getRegValueAsString("AccessCode"));
             Assert.Equal((int)SyncType.ASCII, Settings.SyncTypeID);
             Settings.AccessCodeEnc = "";
         }
@@ -113,6 +114,25 @@ namespace SeldaTia.Tests
             Assert.Matches("^entry [0-9]{6} \\.{30}$", lines[0]);
             Assert.Equal("entry 029999 " + new string('.', 30), lines[lines.Length - 3]);
             Assert.EndsWith("after pruning", lines[lines.Length - 2]);
+        }
+
+        [Fact]
+        public void TheLogKeepsWorkingWhenPruningFails()
+        {
+            string folder = TestEnvironment.NewFolder();
+            Settings.LogFile = Path.Combine(folder, "SeldaTia.log");
+            Settings.LogFile2 = Path.Combine(folder, "SeldaTia2.log");
+            Logging.Init();
+            File.AppendAllText(Settings.LogFile, new string('x', 1048577));
+
+            // Another reader holds the log open, so pruning can't open it for itself.
+            using (new FileStream(Settings.LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                Assert.Throws<IOException>(() => Logging.PruneLog());
+            }
+            Logging.Entry("after the failed pruning");
+
+            Assert.EndsWith("after the failed pruning", TestEnvironment.ReadShared(Settings.LogFile).TrimEnd());
         }
     }
 }

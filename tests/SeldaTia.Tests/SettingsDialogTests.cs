@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -57,6 +58,28 @@ namespace SeldaTia.Tests
             Assert.True(Directory.Exists(Path.Combine(folder, "Import", "Bak")));
             Assert.True(Directory.Exists(Path.Combine(folder, "Export", "Bak")));
             Settings.ProxyEnabled = false;
+        }
+
+        [Fact]
+        public void SavesWithTheHiddenPdfFolderEmptyWhenThePdfExportIsOff()
+        {
+            Settings.SyncTypeID = (int)SyncType.QuickBooks3x;
+            Settings.AutomaticFusionPdfExport = false;
+            Settings.PdfFolder = "";
+            Settings.NotifyOnSync = false;
+            using (var dialog = new frmSettings())
+            using (var dismiss = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                // A message box that would stop the save is closed, so the test ends either way.
+                dismiss.Tick += (sender, e) => Application.OpenForms.Cast<Form>().Where(form => form != dialog).ToList().ForEach(form => form.Close());
+                dismiss.Start();
+                dialog.Show();
+                TestEnvironment.Find<CheckBox>(dialog, "chkNotifyOnEverySync").Checked = true;
+
+                TestEnvironment.Find<Button>(dialog, "btnApply").PerformClick();
+            }
+
+            Assert.True(Settings.NotifyOnSync);
         }
 
         [Fact]
