@@ -352,7 +352,6 @@ namespace SeldaTia
                 }
             }
 
-            this.totalRecCount *= 2; // count twice, once in uploadAll* and again in uploadChanged*
             frmMain.updateProgressBar(curRecCount.Value, this.totalRecCount);
 
             foreach (string memFile in this.uploadMemFiles)
@@ -543,12 +542,13 @@ namespace SeldaTia
                 {
                     Logging.Entry("Error occured during uploadChangedQuery: " + query);
                     Logging.Entry(error);
+                    File.Delete(tempCsvPath);
                     return;
                 }
 
                 try
                 {
-                    string csvFilePath = Path.Combine(Settings.ImportFolder, table + ".CSV");
+                    string csvFilePath = Path.Combine(Settings.ImportFolder, table.Replace("\\", "_") + ".CSV");
                     using (StreamWriter outfile = new StreamWriter(csvFilePath, false, Encoding.UTF8))
                     {
                         using (StreamReader instream = new StreamReader(tempCsvPath))
@@ -590,6 +590,7 @@ namespace SeldaTia
                                 
                                 if (oldHash == null)
                                 {
+                                    command.Dispose();
                                     command = conn.CreateCommand();
                                     command.CommandText = "insert into BCRECS (id,BCTABLE,RECNO,HASH,LastModified) values (@id,@BCTABLE,@RECNO,@HASH,@now)";
                                     command.Parameters.Add(new SqliteParameter { ParameterName = "@id", Value = id });
@@ -601,6 +602,7 @@ namespace SeldaTia
                                 }
                                 else if (hash != oldHash)
                                 {
+                                    command.Dispose();
                                     command = conn.CreateCommand();
                                     command.CommandText = "update BCRECS set LastModified = @now, HASH = @HASH where id = @id";
                                     command.Parameters.Add(new SqliteParameter { ParameterName = "@id", Value = id });
@@ -609,6 +611,7 @@ namespace SeldaTia
                                     command.ExecuteNonQuery();
                                 }
 
+                                command.Dispose();
                                 command = conn.CreateCommand();
                                 command.CommandText = "select LastModified from BCRECS where id = @id";
                                 command.Parameters.Add(new SqliteParameter { ParameterName = "@id", Value = id });
@@ -626,6 +629,7 @@ namespace SeldaTia
                                     Logging.Entry(string.Format("Error \"{0}\" on record {1}, repairing.", ex.Message, id));
 
                                     // Something is wrong with this local database entry, reset it to the server time
+                                    command.Dispose();
                                     command = conn.CreateCommand();
                                     command.CommandText = "update BCRECS set LastModified = @now where id = @id";
                                     command.Parameters.Add(new SqliteParameter { ParameterName = "@id", Value = id });
@@ -636,6 +640,7 @@ namespace SeldaTia
                                 {
                                     Logging.Entry(ex.ToString());
                                 }
+                                command.Dispose();
 
                                 if (curRecCount != null && curRecCount % 1000 == 0)
                                 {

@@ -7,11 +7,13 @@ namespace SeldaTia
     {
         static Database()
         {
-            DbConnection conn = GetConnection();
-            DbCommand command = conn.CreateCommand();
-            command.CommandText = "CREATE TABLE IF NOT EXISTS BCRECS(id varchar(50) primary key, BCTABLE varchar(20), RECNO integer, HASH varchar(30) null, LastModified DATETIME)";
-            command.ExecuteNonQuery();
-            conn.Close();
+            using (DbConnection conn = GetConnection())
+            using (DbCommand command = conn.CreateCommand())
+            {
+                command.CommandText = "CREATE TABLE IF NOT EXISTS BCRECS(id varchar(50) primary key, BCTABLE varchar(20), RECNO integer, HASH varchar(30) null, LastModified DATETIME)";
+                command.ExecuteNonQuery();
+                conn.Close();
+            }
         }
         public static void Setup()
         {

@@ -252,6 +252,9 @@ namespace SeldaTia
                             null);
                     } while (processRequest2(reply, request.obj, m_object, null, request.nameTest, request.typTest,
                                  null, null).ToString() == request.loopTest);
+                    // The reply made for the next pass is not added, so the last one added is stored
+                    // and gets the error message below.
+                    reply = replies.Last();
                 }
 
                 if (!string.IsNullOrEmpty(request.store))
@@ -277,7 +280,7 @@ namespace SeldaTia
             catch (Exception exc)
             {
                 reply.exception = exc.ToString();
-                replies.Add(reply);
+                if (!replies.Contains(reply)) replies.Add(reply);
             }
 
             return replies;

@@ -35,11 +35,13 @@ namespace SeldaTia
         {
             lock (LockObj)
             {
-                // The QuickBooks session is ended before the site is aborted and the timer
-                // disposed. The connection itself is not closed on this path.
+                // The QuickBooks session is ended and the connection closed before the site is
+                // aborted and the timer disposed.
                 if (rp != null)
                 {
                     try { rp.EndSession(ticket); } catch (Exception) { /* NOOP */ }
+                    try { rp.CloseConnection(); } catch (Exception) { /* NOOP */ }
+                    ticket = null;
                     rp = null;
                 }
                 if (site != null)

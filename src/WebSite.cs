@@ -399,9 +399,10 @@ namespace SeldaTia
 
                         for (int i = 0; i < count; i++)
                         {
-                            // Each fragment is posted on a new WebClient instance.
+                            // Each fragment is posted on a new WebClient instance, through the
+                            // same proxy.
                             web.Dispose();
-                            web = new WebClient();
+                            web = new WebClient() { Proxy = web.Proxy };
 
                             exception = null;
 
@@ -431,6 +432,7 @@ namespace SeldaTia
                     {
                         responseRaw = null;
                         exception = exc;
+                        throw;
                     }
 
                     string responseString = null;
@@ -509,6 +511,7 @@ namespace SeldaTia
 
                 // Blocks until web_DownloadFileCompleted or Abort sets the event.
                 completeEvent.WaitOne();
+                web.DownloadFileCompleted -= new AsyncCompletedEventHandler(web_DownloadFileCompleted);
 
                 ZipFile zip;
 
@@ -579,6 +582,7 @@ namespace SeldaTia
                     // disposed.
                     yield return entry.Name;
                 }
+                zip.Close();
 
                 try
                 {
@@ -630,7 +634,7 @@ namespace SeldaTia
                         for (int i = 0; i < count; i++)
                         {
                             web.Dispose();
-                            web = new WebClient();
+                            web = new WebClient() { Proxy = web.Proxy };
 
                             byte[] fragment = new byte[Math.Min(Settings.SplitFragmentSize, upload.Length - (i * Settings.SplitFragmentSize))];
                             Buffer.BlockCopy(upload, i * Settings.SplitFragmentSize, fragment, 0, fragment.Length);
@@ -661,9 +665,9 @@ namespace SeldaTia
                 if (exception != null)
                     throw exception;
 
-                // A reply starting with '{' is a JSON status message. Anything else is treated as
-                // file content and copied to the download stream.
-                if (responseRaw[0] == '{')
+                // A reply starting with '{' is a JSON status message, and an empty one is unknown.
+                // Anything else is treated as file content and copied to the download stream.
+                if (responseRaw.Length == 0 || responseRaw[0] == '{')
                 {
                     // This is a JSON response
                     var checkResponse = System.Text.Encoding.UTF8.GetString(responseRaw);
@@ -720,6 +724,7 @@ namespace SeldaTia
                     web.DownloadFileAsync(new Uri(baseURL + "DownloadPdfFiles?sessionID=" + HttpUtility.UrlEncode(sessionID)), zipFilename);
 
                     completeEvent.WaitOne();
+                    web.DownloadFileCompleted -= new AsyncCompletedEventHandler(web_DownloadFileCompleted);
 
                     using (var zip = new ZipFile(zipFilename))
                     {
@@ -875,8 +880,9 @@ namespace SeldaTia
                 }
 
                 // Now upload it
-                WebClient clientForLog = new WebClient();
-                // The call returns before the upload finishes.
+                WebClient clientForLog = new WebClient() { Proxy = web.Proxy };
+                // The call returns before the upload finishes; the client is disposed when it does.
+                clientForLog.UploadDataCompleted += (sender, e) => clientForLog.Dispose();
                 clientForLog.UploadDataAsync(new Uri(baseURL + "UploadLog?sessionID=" + HttpUtility.UrlEncode(sessionID)), "POST", upload_data);
             }
             finally

@@ -16,7 +16,7 @@ namespace fusionvfpdll
     public class FusionVFPClass
     {
         private static readonly Regex selectPattern = new Regex(
-            @"^select recno\(\) as recno, deleted\(\) as deleted, \* from (\w+)(?: where ([\w+]+) = '([^']*)')? into cursor vfptmp$",
+            @"^select recno\(\) as recno, deleted\(\) as deleted, \* from ([\w\\]+)(?: where ([\w+]+) = '([^']*)')? into cursor vfptmp$",
             RegexOptions.IgnoreCase);
 
         private string lastError = "";

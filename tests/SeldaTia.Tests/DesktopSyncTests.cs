@@ -105,11 +105,14 @@ namespace SeldaTia.Tests
                 new[] { "001", "B", "000123", "20240506", "T" },
                 new[] { "001", "B", "000124", "20240507", "F" },
                 new[] { "001", "O", "000050", "20240508", "F" });
+            // A table in a folder of its own: on Windows SUB\GMBIL.DBF; here, where a backslash
+            // separates nothing, one file of that name.
+            Dbf.Write(Path.Combine(bc, "SUB\\GMBIL.DBF"), gmbil, new[] { "002", "B", "000001", "20240509", "F" });
             Dbf.Write(Path.Combine(bc, "GMMOB.DBF"), new[] { "SUBNO C 3", "NAME C 20" }, new[] { "001", "Main office" });
             File.WriteAllText(Path.Combine(bc, "SETUP.MEM"), "memory");
             File.WriteAllText(dataFile("outbox", "BIL_001B000123.XML"), "<bill><no>000123</no></bill>");
             File.WriteAllText(dataFile("outbox", "ITM_001B000123.XML"), "<items><item /><item /></items>");
-            File.WriteAllText(dataFile("uploadrequest.txt"), "TGMMOB\r\nCGMBIL\r\nMSETUP\r\n");
+            File.WriteAllText(dataFile("uploadrequest.txt"), "TGMMOB\r\nCGMBIL\r\nCSUB\\GMBIL\r\nMSETUP\r\n");
 
             Service.RunNow();
 
@@ -123,6 +126,7 @@ namespace SeldaTia.Tests
             Assert.Equal("memory", File.ReadAllText(dataFile("received", "SETUP.TXT")));
             Assert.Contains("\"001\",\"B\",\"000124\"\r\n\"001\",\"O\",\"000050\"", File.ReadAllText(dataFile("received", "LastBillno.CSV")));
             Assert.Equal(4, File.ReadAllLines(dataFile("received", "GMBIL.CSV")).Length);
+            Assert.EndsWith(",1,F,\"002\",\"B\",\"000001\",05/09/2024,F", File.ReadAllLines(dataFile("received", "SUB_GMBIL.CSV"))[1]);
 
             // Records are marked changed at the service's time plus two seconds.
             Thread.Sleep(3000);

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -45,6 +47,78 @@ namespace SeldaTia.Tests
             Assert.Equal("3,4", File.ReadAllText(localFile("Export", "orders.csv")));
             Assert.True(File.Exists(dataFile("outbox", "sent", "orders.csv")));
             Assert.EndsWith("Export successful.", Settings.SyncStatus);
+        }
+
+        [Fact]
+        public void AFileThatCanNotBeSentStaysInImportForTheNextSync()
+        {
+            // Another program still holds the file open for itself.
+            File.WriteAllText(localFile("Import", "invoices.csv"), "1,2");
+            using (new FileStream(localFile("Import", "invoices.csv"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Service.RunNow();
+            }
+
+            Assert.Equal("An error has occurred.  Check Log file!", Settings.SyncStatus);
+            Assert.True(File.Exists(localFile("Import", "invoices.csv")));
+            Assert.False(File.Exists(dataFile("received", "invoices.csv")));
+
+            // The next sync sends it.
+            Service.RunNow();
+            Assert.Equal("1,2", File.ReadAllText(dataFile("received", "invoices.csv")));
+        }
+
+        [Fact]
+        public void EveryCallGoesThroughTheProxy()
+        {
+            int serverPort = new Uri(Environment.GetEnvironmentVariable("SELDATIA_SERVER")).Port;
+            using (var proxy = new HttpListener())
+            {
+                // The service's name is known only to the proxy, which passes each call on.
+                int proxyPort = TestEnvironment.FreePort();
+                proxy.Prefixes.Add("http://*:" + proxyPort + "/");
+                proxy.Start();
+                new Thread(() => passOn(proxy, serverPort)) { IsBackground = true }.Start();
+                Environment.SetEnvironmentVariable("SELDATIA_SERVER", "http://fusion.invalid:" + proxyPort);
+                Settings.ProxyEnabled = true;
+                Settings.ProxyServer = "127.0.0.1";
+                Settings.ProxyPort = proxyPort;
+                Logging.Entry("an entry before the proxied login");
+                File.WriteAllText(localFile("Import", "invoices.csv"), "1,2");
+                File.WriteAllText(dataFile("outbox", "orders.csv"), "3,4");
+
+                Service.RunNow();
+                Settings.ProxyEnabled = false;
+
+                Assert.Equal("1,2", File.ReadAllText(dataFile("received", "invoices.csv")));
+                Assert.Equal("3,4", File.ReadAllText(localFile("Export", "orders.csv")));
+                TestEnvironment.WaitFor(() => File.Exists(dataFile("clientlog.txt"))
+                    && File.ReadAllText(dataFile("clientlog.txt")).Contains("an entry before the proxied login"));
+            }
+        }
+
+        private static void passOn(HttpListener proxy, int serverPort)
+        {
+            try
+            {
+                while (true)
+                {
+                    HttpListenerContext context = proxy.GetContext();
+                    var body = new MemoryStream();
+                    context.Request.InputStream.CopyTo(body);
+                    using (var client = new WebClient { Proxy = null })
+                    {
+                        string url = "http://127.0.0.1:" + serverPort + context.Request.Url.PathAndQuery;
+                        byte[] reply = context.Request.HttpMethod == "POST" ? client.UploadData(url, "POST", body.ToArray()) : client.DownloadData(url);
+                        context.Response.OutputStream.Write(reply, 0, reply.Length);
+                    }
+                    context.Response.Close();
+                }
+            }
+            catch (Exception)
+            {
+                // The proxy is closed at the test's end.
+            }
         }
 
         [Fact]

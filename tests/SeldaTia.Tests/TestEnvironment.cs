@@ -39,14 +39,20 @@ namespace SeldaTia.Tests
                 LatestVersion = "9.0.0.0",
                 UserMessage = "",
             }));
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = FreePort();
             Environment.SetEnvironmentVariable("SELDATIA_SERVER", "http://127.0.0.1:" + port);
             Settings.SyncTypeID = (int)syncType;
             Settings.AutomaticFusionPdfExport = false;
             return new FusionServer.FusionServer(port, dataFolder);
+        }
+
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         /// <summary>
