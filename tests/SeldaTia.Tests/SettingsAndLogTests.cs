@@ -75,12 +75,17 @@ namespace SeldaTia.Tests
             Assert.Equal(0, wrongReads);
         }
 
-        [Fact]
-        public void StartMovesALogPast512KiBAside()
+        private static void useNewLogFiles()
         {
             string folder = TestEnvironment.NewFolder();
             Settings.LogFile = Path.Combine(folder, "SeldaTia.log");
             Settings.LogFile2 = Path.Combine(folder, "SeldaTia2.log");
+        }
+
+        [Fact]
+        public void StartMovesALogPast512KiBAside()
+        {
+            useNewLogFiles();
             File.WriteAllText(Settings.LogFile, new string('x', Settings.LogFileSize + 1));
 
             Logging.Init();
@@ -93,9 +98,7 @@ namespace SeldaTia.Tests
         [Fact]
         public void PruneLogKeepsTheNewestHalfMebibyteFromALineStart()
         {
-            string folder = TestEnvironment.NewFolder();
-            Settings.LogFile = Path.Combine(folder, "SeldaTia.log");
-            Settings.LogFile2 = Path.Combine(folder, "SeldaTia2.log");
+            useNewLogFiles();
             Logging.Init();
             Logging.Entry("before the entries");
             using (var writer = new StreamWriter(new FileStream(Settings.LogFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)))
@@ -119,9 +122,7 @@ namespace SeldaTia.Tests
         [Fact]
         public void TheLogKeepsWorkingWhenPruningFails()
         {
-            string folder = TestEnvironment.NewFolder();
-            Settings.LogFile = Path.Combine(folder, "SeldaTia.log");
-            Settings.LogFile2 = Path.Combine(folder, "SeldaTia2.log");
+            useNewLogFiles();
             Logging.Init();
             File.AppendAllText(Settings.LogFile, new string('x', 1048577));
 
