@@ -701,14 +701,14 @@ namespace SeldaTia
         private static void backupFiles(string mainFolder, string backupFolder)
         {
             // First, delete 25th backup group so later we can rename 24 to 25 etc
-            string[] filepath = Directory.GetFiles(backupFolder, "025.*");
+            string[] filepath = Directory.GetFiles(backupFolder, Service.NumBackups.ToString("D3") + ".*");
             foreach (string file in filepath)
             {
                 File.Delete(file);
             }
 
             // Then, increment rename NNN.* values
-            for (int i = 24; i > 0; i--)
+            for (int i = Service.NumBackups - 1; i > 0; i--)
             {
                 filepath = Directory.GetFiles(backupFolder, i.ToString("D3") + ".*");
 

@@ -15,7 +15,7 @@ namespace SeldaTia
 		/// The mutex is system-wide and named by this GUID. Only the first process to create it
 		/// owns it.
 		/// </summary>
-		static Mutex mutex = new Mutex(true, "{EAA0D5D3-45C6-4AAE-8C7B-40A057BD70E2}");
+		static Mutex mutex = new Mutex(true, MutexName);
 
 		/// <summary>
 		/// The main entry point for the application.

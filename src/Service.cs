@@ -21,9 +21,9 @@ namespace SeldaTia
             {
                 // Intervals outside 30 to 1440 minutes are reset to 60 and written back to the
                 // registry, so the stored value is corrected too, not only this run.
-                if (Settings.ScheduleMinutes < 30 || Settings.ScheduleMinutes > 1440)
+                if (Settings.ScheduleMinutes < Settings.ScheduleMinutesMin || Settings.ScheduleMinutes > Settings.ScheduleMinutesMax)
                 {
-                    Settings.ScheduleMinutes = 60;
+                    Settings.ScheduleMinutes = Settings.ScheduleMinutesDefault;
                 }
                 // The first run fires 500 ms after start, then repeats every ScheduleMinutes. For
                 // example, 60 minutes gives a period of 3,600,000 ms.
@@ -68,9 +68,9 @@ namespace SeldaTia
             {
                 // This uses the same range check as Start, so a bad stored interval cannot reach
                 // the Timer constructor from either path.
-                if (Settings.ScheduleMinutes < 30 || Settings.ScheduleMinutes > 1440)
+                if (Settings.ScheduleMinutes < Settings.ScheduleMinutesMin || Settings.ScheduleMinutes > Settings.ScheduleMinutesMax)
                 {
-                    Settings.ScheduleMinutes = 60;
+                    Settings.ScheduleMinutes = Settings.ScheduleMinutesDefault;
                 }
                 // Unlike Start, the first run waits a full interval. The previous timer is
                 // disposed, so the old schedule stops firing.
