@@ -331,8 +331,7 @@ namespace SeldaTia
                         Logging.Entry(result);
                     }
 
-                    int totalRecCount = (int)reccount;
-                    this.totalRecCount += totalRecCount;
+                    this.totalRecCount += (int)reccount;
                 }
             }
 
@@ -347,8 +346,7 @@ namespace SeldaTia
                         Logging.Entry(result);
                     }
 
-                    int totalRecCount = (int)reccount;
-                    this.totalRecCount += totalRecCount;
+                    this.totalRecCount += (int)reccount;
                 }
             }
 

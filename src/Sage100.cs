@@ -178,8 +178,7 @@ namespace SeldaTia
 
                                 if (storedVariables.ContainsKey(storedKey))
                                 {
-                                    object storedValue = storedVariables[storedKey];
-                                    m_args[i] = storedValue;
+                                    m_args[i] = storedVariables[storedKey];
                                 }
                             }
                             else if (m_args[i] is string && ((string)m_args[i]).StartsWith("INT:"))
@@ -327,7 +326,7 @@ namespace SeldaTia
 
             if (resultvalue is int && (int)resultvalue < 0)
             {
-                resultvalue = (int)Math.Abs((int)resultvalue);
+                resultvalue = Math.Abs((int)resultvalue);
             }
 
             if (!string.IsNullOrEmpty(success) && resultvalue != null && resultvalue.ToString() != success)

@@ -651,7 +651,7 @@ namespace SeldaTia
                         File.Delete(completeFlag);
                         if (File.Exists(completeFlag))
                         {
-                            Logging.Entry(string.Format("Unable to delete complete flag, skipping export."));
+                            Logging.Entry("Unable to delete complete flag, skipping export.");
                             return;
                         }
                     }
