@@ -318,7 +318,7 @@ namespace SeldaTia
             List<string> filenames = new List<string>();
 
             int? curRecCount = 0;
-            int? curRecCount2 = null;
+            int? queryRecCount = null;
             this.totalRecCount = 0;
             foreach (string table in this.uploadAllTables)
             {
@@ -371,15 +371,15 @@ namespace SeldaTia
             // uploaded all the desktop's data first.
             foreach (string query in this.uploadAllQueries)
             {
-                this.uploadAllQuery(query, ref curRecCount2, filenames);
+                this.uploadAllQuery(query, ref queryRecCount, filenames);
             }
 
             foreach (string query in this.uploadChangedQueries)
             {
-                this.uploadChangedQuery(query, ref curRecCount2, filenames);
+                this.uploadChangedQuery(query, ref queryRecCount, filenames);
             }
 
-            this.uploadAllLastBillno(ref curRecCount2, filenames);
+            this.uploadAllLastBillno(ref queryRecCount, filenames);
 
             site.UploadFiles(filenames.ToArray());
 
@@ -480,7 +480,7 @@ namespace SeldaTia
 
             if (curRecCount != null)
             {
-                int totalRecCount = (int)this.vfp.GetReccount(table);
+                int tableRecCount = (int)this.vfp.GetReccount(table);
                 error = (string)this.vfp.GetLastError();
                 if (!string.IsNullOrEmpty(error))
                 {
@@ -489,7 +489,7 @@ namespace SeldaTia
                     return;
                 }
 
-                curRecCount += totalRecCount;
+                curRecCount += tableRecCount;
                 frmMain.updateProgressBar(curRecCount.Value, this.totalRecCount);
             }
 

@@ -48,9 +48,9 @@ namespace SeldaTia
                     site.BeginUploadAsync();
                     if (!string.IsNullOrEmpty(site.UserMessage)) Logging.EntryAndStatus(site.UserMessage);
 
-                    byte[] prevHash = null;
+                    byte[] gzippedReply = null;
                     MemoryStream responseStr = new MemoryStream();
-                    while (site.IsNewFileToProcess(prevHash, responseStr))
+                    while (site.IsNewFileToProcess(gzippedReply, responseStr))
                     {
                         responseStr.Position = 0;
                         string replyJson;
@@ -99,7 +99,7 @@ namespace SeldaTia
                                 writer.Write(replyJson);
                             }
 
-                            prevHash = gzippedStream.ToArray();
+                            gzippedReply = gzippedStream.ToArray();
                         }
                         responseStr.Close();
                         responseStr = new MemoryStream();
@@ -212,7 +212,7 @@ namespace SeldaTia
                 if (string.IsNullOrEmpty(request.loopTest) || string.IsNullOrEmpty(request.nameNext) ||
                     string.IsNullOrEmpty(request.nameTest))
                 {
-                    reply.result = processRequest2(reply, request.obj, m_object, m_args, request.name, request.typ,
+                    reply.result = processCall(reply, request.obj, m_object, m_args, request.name, request.typ,
                         request.success, request.failure);
 
                     if (request.typ == SageRequestTypes.Dispose) m_object = null;
@@ -224,7 +224,7 @@ namespace SeldaTia
 
                     do
                     {
-                        reply.result = processRequest2(reply, request.obj, m_object, m_args, request.name, request.typ,
+                        reply.result = processCall(reply, request.obj, m_object, m_args, request.name, request.typ,
                             request.success, request.failure);
 
                         if (!string.IsNullOrEmpty(request.success) && reply.result != null &&
@@ -247,9 +247,9 @@ namespace SeldaTia
                         reply.recordId = request.recordId;
                         reply.cmdid = request.cmdid;
 
-                        processRequest2(reply, request.obj, m_object, null, request.nameNext, request.typNext, null,
+                        processCall(reply, request.obj, m_object, null, request.nameNext, request.typNext, null,
                             null);
-                    } while (processRequest2(reply, request.obj, m_object, null, request.nameTest, request.typTest,
+                    } while (processCall(reply, request.obj, m_object, null, request.nameTest, request.typTest,
                                  null, null).ToString() == request.loopTest);
                     // The reply made for the next pass is not added, so the last one added is stored
                     // and gets the error message below.
@@ -285,7 +285,7 @@ namespace SeldaTia
             return replies;
         }
 
-        private static object processRequest2(SageReply reply, string obj, object m_object,
+        private static object processCall(SageReply reply, string obj, object m_object,
             object[] args, string name, SageRequestTypes typ, string success, string failure)
         {
             object result = null;
