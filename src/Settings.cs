@@ -136,11 +136,6 @@ namespace SeldaTia
             {
                 LocalDatabase = Path.Combine(BaseFolder, "LocalDatabase.db");
             }
-
-            if (String.IsNullOrEmpty(LocalDatabase) || !File.Exists(LocalDatabase))
-            {
-                LocalDatabase = Path.Combine(BaseFolder, "LocalDatabase.db");
-            }
         }
 
         // Mono's registry is not safe for two threads using the key at once: the sync writes

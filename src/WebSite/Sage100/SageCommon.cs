@@ -1,10 +1,6 @@
 using System;
-using Interop.QBXMLRP2;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using System.Linq;
 using System.Collections.Generic;
-using System.Collections.Concurrent;
 
 namespace WebSite.Sage100
 {
@@ -30,7 +26,7 @@ namespace WebSite.Sage100
             /// <summary>
             /// A list of commands for the accounting system, tied to a file by fileid.
             /// </summary>
-            public System.Collections.Generic.List<SageRequest> requests;
+            public List<SageRequest> requests;
         }
 
         public class SageRequest
@@ -45,12 +41,12 @@ namespace WebSite.Sage100
             public string subSection { get => SageCommon.LeftUpToChar(recordId, "∖"); }
             public string recordId;
             public string id;
-            public SageCommon.SageRequestTypes typ;
+            public SageRequestTypes typ;
             public string obj;
             public string name;
-            public SageCommon.SageRequestTypes typNext;
+            public SageRequestTypes typNext;
             public string nameNext;
-            public SageCommon.SageRequestTypes typTest;
+            public SageRequestTypes typTest;
             public string nameTest;
             public string loopTest;
             public string[] args;
@@ -89,7 +85,7 @@ namespace WebSite.Sage100
             /// <summary>
             /// Replies are matched back to their requests by cmdid within the same fileid.
             /// </summary>
-            public System.Collections.Generic.List<SageReply> replies;
+            public List<SageReply> replies;
         }
 
         public class SageReply
@@ -100,7 +96,7 @@ namespace WebSite.Sage100
             public string subSection { get => SageCommon.LeftUpToChar(recordId, "∖"); }
             public string recordId;
             public string id;
-            public SageCommon.SageRequestTypes typ;
+            public SageRequestTypes typ;
             public string obj;
             public string name;
             public int loopCounter;
